@@ -1,0 +1,23 @@
+using System.IO;
+using Intel.DSA.CommonCore.Controllers.Computer;
+using Microsoft.Win32;
+
+namespace Intel.DSA.CommonCore.Helpers
+{
+    /// <summary>
+    /// DCA (a separate Intel program) runs the consent dialog of the Intel Computing Improvement Program
+    /// </summary>
+    public static class DcaHelper
+    {
+        public static string DcaExecutablePath()
+        {
+            return new BaseRegistryController().GetValue(RegistryHive.LocalMachine, CommonCore.Global.Telemetry.ICIP_KEY, "ConsentPath")?.ToString();
+        }
+
+        public static bool IsDcaAvailable()
+        {
+            var path = DcaExecutablePath();
+            return !string.IsNullOrEmpty(path) && File.Exists(path);
+        }
+    }
+}
