@@ -25,6 +25,7 @@ namespace DSARestService.Tests
         public ServiceFixture()
         {
             Registry.LocalMachine.DeleteSubKeyTree(SettingsReadController.DSA_KEY, false);
+            File.Delete(Path.Combine(Root, "stubs", "service-helper.log"));
             Seed(DataSource);
             _baseAddress = $"http://127.0.0.1:{DsaApp.Start().HttpPort}/intel/";
         }
