@@ -122,7 +122,7 @@ namespace DSARestService.Tests
             {
                 _service.Get(AFTER_INSTALL);
                 _service.Post("download", new { ids = new[] { 1001 } });
-                var download = WaitFor("download/progress", progress => progress["Downloads"].Single(d => (int)d["Id"] == 1001 && (long)d["BytesReceived"] > 0), "downloading");
+                var download = WaitFor("download/progress", progress => progress["Downloads"].SingleOrDefault(d => (int)d["Id"] == 1001 && (long)d["BytesReceived"] > 0), "downloading");
                 Assert.Equal(1000000, (long)download["TotalBytes"]);
 
                 _service.Post("download/cancel", new { id = 1001 });
