@@ -10,7 +10,6 @@ namespace DSAClientCore.Models
 
     public class DownloadStatus
     {
-        public const string QUEUED = "queued";
         public const string DOWNLOADING = "downloading";
         public const string COMPLETED = "completed";
         public const string FAILED = "failed";

@@ -21,7 +21,7 @@ namespace DSAClientCore.Controllers.Computer
     /// </summary>
     public class SystemReportController : LoggingBaseClass
     {
-        public const string REPORT_FILE_NAME = "Detailed-System-Report.html";
+        private const string REPORT_FILE_NAME = "Detailed-System-Report.html";
         private const string PROCESSOR_KEY = @"HARDWARE\DESCRIPTION\System\CentralProcessor\0";
 
         private readonly ISettingsRead _settings;

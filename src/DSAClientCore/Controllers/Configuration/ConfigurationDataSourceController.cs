@@ -30,14 +30,9 @@ namespace DSAClientCore.Controllers.Configuration
             return new Uri(address.EndsWith("/") ? address : address + "/");
         }
 
-        public static Uri GetDataUri(SourceEnvironment sourceEnvironment, string fileName)
-        {
-            return new Uri(GetDataSourceUri(sourceEnvironment), fileName);
-        }
-
         public static Uri GetLatestVersionUri(SourceEnvironment sourceEnvironment)
         {
-            return GetDataUri(sourceEnvironment, LATEST_VERSION);
+            return new Uri(GetDataSourceUri(sourceEnvironment), LATEST_VERSION);
         }
 
         public static Task<LatestClientVersionData> GetLatestClientVersion(byte[] latestVersionBytes)

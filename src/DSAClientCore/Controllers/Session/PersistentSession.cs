@@ -196,7 +196,7 @@ namespace DSAClientCore.Controllers.Session
 
             foreach (var id in updateIds)
             {
-                var status = new DownloadStatus { Id = id, State = DownloadStatus.QUEUED };
+                var status = new DownloadStatus { Id = id, State = DownloadStatus.DOWNLOADING };
                 CatalogUpdate update;
                 lock (_lock)
                 {
@@ -238,7 +238,6 @@ namespace DSAClientCore.Controllers.Session
                 {
                     _webClients[id] = client;
                 }
-                status.State = DownloadStatus.DOWNLOADING;
                 client.DownloadFileAsync(new Uri(_dataSourceUri, update.Package), status.FilePath);
             }
             return Task.CompletedTask;
