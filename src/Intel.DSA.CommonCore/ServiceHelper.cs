@@ -36,7 +36,7 @@ namespace Intel.DSA.CommonCore
 
         private static int Start(string verb, string argument)
         {
-            var helperPath = new BaseRegistryController().GetValue(RegistryHive.LocalMachine, SettingsReadController.DSA_KEY, "ServiceHelperPath");
+            var helperPath = Helpers.Global.Registry.GetValue(RegistryHive.LocalMachine, SettingsReadController.DSA_KEY, "ServiceHelperPath");
             var arguments = argument == null ? verb : $"{verb} \"{argument}\"";
             return ProcessController.GetInstance().Start(helperPath?.ToString(), arguments);
         }

@@ -1,5 +1,4 @@
 using System.IO;
-using Intel.DSA.CommonCore.Controllers.Computer;
 using Microsoft.Win32;
 
 namespace Intel.DSA.CommonCore.Helpers
@@ -11,7 +10,7 @@ namespace Intel.DSA.CommonCore.Helpers
     {
         public static string DcaExecutablePath()
         {
-            return new BaseRegistryController().GetValue(RegistryHive.LocalMachine, CommonCore.Global.Telemetry.ICIP_KEY, "ConsentPath")?.ToString();
+            return Global.Registry.GetValue(RegistryHive.LocalMachine, CommonCore.Global.Telemetry.ICIP_KEY, "ConsentPath")?.ToString();
         }
 
         public static bool IsDcaAvailable()

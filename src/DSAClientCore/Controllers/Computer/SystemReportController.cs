@@ -10,6 +10,7 @@ using Intel.DSA.CommonCore.Controllers;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Enums;
 using Intel.DSA.CommonCore.Global;
+using Intel.DSA.CommonCore.Helpers;
 using Intel.DSA.CommonCore.Interfaces;
 using Microsoft.Win32;
 
@@ -45,7 +46,7 @@ namespace DSAClientCore.Controllers.Computer
             {
                 ["ComputerName"] = Environment.MachineName,
                 ["OsName"] = Environment.OSVersion.VersionString,
-                ["ProcessorName"] = new BaseRegistryController().GetValue(RegistryHive.LocalMachine, PROCESSOR_KEY, "ProcessorNameString")?.ToString(),
+                ["ProcessorName"] = Global.Registry.GetValue(RegistryHive.LocalMachine, PROCESSOR_KEY, "ProcessorNameString")?.ToString(),
                 ["ScanTime"] = scanResults.ScanTime.ToLocalTime().ToString(culture)
             };
             var deviceRows = string.Concat(scanResults.Products.Select(product =>

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using DSAClientCore.Models;
 using Intel.DSA.CommonCore.Controllers.Computer;
 using Intel.DSA.CommonCore.Enums;
+using Intel.DSA.CommonCore.Helpers;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 
@@ -22,7 +23,7 @@ namespace DSAClientCore.Controllers.Configuration
 
         public static Uri GetDataSourceUri(SourceEnvironment sourceEnvironment)
         {
-            var address = new BaseRegistryController().GetValue(RegistryHive.LocalMachine, DATA_SOURCES_KEY, sourceEnvironment.ToString())?.ToString();
+            var address = Global.Registry.GetValue(RegistryHive.LocalMachine, DATA_SOURCES_KEY, sourceEnvironment.ToString())?.ToString();
             if (string.IsNullOrEmpty(address))
             {
                 throw new InvalidOperationException($"No data source for {sourceEnvironment}");
