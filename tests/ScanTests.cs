@@ -52,7 +52,7 @@ namespace DSARestService.Tests
         }
 
         [Fact]
-        public void ScanNeedsLanguageCountryAndAReadableDataSource()
+        public void ScanNeedsLanguageCountryAndAReadableCatalogButNotItsPackages()
         {
             Assert.Equal(400, _service.Status("GET", "v1/" + SCAN + "?language=en"));
 
@@ -60,6 +60,14 @@ namespace DSARestService.Tests
             var status = _service.Status("GET", "v1/" + SCAN + "afterinstall" + QUERY);
             Registry.SetValue(DataSourcesKey, "Production", ServiceFixture.DataSource);
             Assert.Equal(500, status);
+
+            var package = Path.Combine(ServiceFixture.Root, "stubs", "data", "packages", "DriverInstaller.exe");
+            File.Move(package, package + ".moved");
+            var response = _service.Send("GET", "v1/" + SCAN + "afterinstall" + QUERY);
+            File.Move(package + ".moved", package);
+            Assert.Equal(200, (int)response.StatusCode);
+            var results = JToken.Parse(response.Content.ReadAsStringAsync().Result);
+            Assert.All(results["Products"], product => Assert.Equal(-1, (long)product["Size"]));
         }
 
         [Fact]

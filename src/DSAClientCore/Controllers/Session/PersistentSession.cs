@@ -172,6 +172,9 @@ namespace DSAClientCore.Controllers.Session
             return devices;
         }
 
+        /// <summary>
+        /// The package's size, or -1, as an unknown ContentLength, when the data source can't give it
+        /// </summary>
         private static long GetPackageSize(Uri packageUri)
         {
             var request = WebRequest.Create(packageUri);
@@ -179,9 +182,16 @@ namespace DSAClientCore.Controllers.Session
             {
                 request.Method = "HEAD";
             }
-            using (var response = request.GetResponse())
+            try
             {
-                return response.ContentLength;
+                using (var response = request.GetResponse())
+                {
+                    return response.ContentLength;
+                }
+            }
+            catch (WebException)
+            {
+                return -1;
             }
         }
 
