@@ -22,6 +22,7 @@ namespace DSARestService.Tests
         private const string QUERY = "?language=en&country=us&pagesize=5";
         private static readonly string DataSourcesKey = @"HKEY_LOCAL_MACHINE\" + SettingsReadController.DSA_KEY + @"\DataSources";
         private static readonly string ReportPath = Path.Combine(SettingsReadController.DsaDataDirectory, "Detailed-System-Report.html");
+        private static readonly string PackagePath = Path.Combine(ServiceFixture.Root, "stubs", "data", "packages", "DriverInstaller.exe");
         private readonly ServiceFixture _service;
 
         public ScanTests(ServiceFixture service)
@@ -39,7 +40,7 @@ namespace DSARestService.Tests
             Assert.Equal("31.0.101.4255", (string)graphics["InstalledVersion"]);
             Assert.Equal("31.0.101.5333", (string)graphics["LatestVersion"]);
             Assert.True((bool)graphics["UpdateAvailable"]);
-            Assert.Equal(new FileInfo(Path.Combine(ServiceFixture.Root, "stubs", "data", "packages", "DriverInstaller.exe")).Length, (long)graphics["Size"]);
+            Assert.Equal(new FileInfo(PackagePath).Length, (long)graphics["Size"]);
             Assert.False((bool)results["Products"].Single(product => (int)product["UpdateId"] == 1003)["UpdateAvailable"]);
             Assert.Equal(3, results["Products"].Count());
             Assert.Equal(1, (int)results["Messages"].Single()["Id"]);
@@ -61,13 +62,10 @@ namespace DSARestService.Tests
             Registry.SetValue(DataSourcesKey, "Production", ServiceFixture.DataSource);
             Assert.Equal(500, status);
 
-            var package = Path.Combine(ServiceFixture.Root, "stubs", "data", "packages", "DriverInstaller.exe");
-            File.Move(package, package + ".moved");
+            File.Move(PackagePath, PackagePath + ".moved");
             var response = _service.Send("GET", "v1/" + SCAN + "afterinstall" + QUERY);
-            File.Move(package + ".moved", package);
-            Assert.Equal(200, (int)response.StatusCode);
-            var results = JToken.Parse(response.Content.ReadAsStringAsync().Result);
-            Assert.All(results["Products"], product => Assert.Equal(-1, (long)product["Size"]));
+            File.Move(PackagePath + ".moved", PackagePath);
+            Assert.All(ServiceFixture.Json(response)["Products"], product => Assert.Equal(-1, (long)product["Size"]));
         }
 
         [Fact]

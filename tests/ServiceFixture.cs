@@ -66,7 +66,7 @@ namespace DSARestService.Tests
             return Json(Send("POST", "v1/" + route, body as string ?? JObject.FromObject(body).ToString()));
         }
 
-        private static JToken Json(HttpResponseMessage response)
+        public static JToken Json(HttpResponseMessage response)
         {
             Assert.Equal(200, (int)response.StatusCode);
             return JToken.Parse(response.Content.ReadAsStringAsync().Result);
