@@ -281,7 +281,7 @@ namespace DSARestService
                             var userLanguage = Localization.GetUserLanguageFromUriPath(method.Parameters["language"],
                                 method.Parameters["country"]);
 
-                            List<object> results = (List<object>)ClientSettings.GetAllSettings(userLanguage);
+                            List<object> results = ClientSettings.GetAllSettings(userLanguage);
 
                             response.Populate(200, null, results);
                         }
