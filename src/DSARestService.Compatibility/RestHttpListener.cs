@@ -15,7 +15,6 @@ namespace DSARestService
         private HttpListener _httpListener;
 
         private readonly int[] _httpBindingPorts = new int[] { 28385, 28386, 28387, 28388, 28389 };
-        private readonly int _bindingPortCount = 5;
         private bool _disposedValue;
 
         public override bool IsListening => _httpListener.IsListening;
@@ -36,7 +35,7 @@ namespace DSARestService
             bool successfulStart = false;
             int i = 0;
 
-            while (!successfulStart && i < _bindingPortCount)
+            while (!successfulStart && i < _httpBindingPorts.Length)
             {
                 if (StartListening(_httpBindingPorts[i]))
                 {
